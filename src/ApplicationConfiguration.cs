@@ -1,0 +1,18 @@
+using System.Windows.Forms;
+
+namespace ZUSIBU
+{
+    internal static class ApplicationConfiguration
+    {
+        /// <summary>
+        /// Call before any form is created; the text rendering default cannot be changed once a
+        /// window exists.
+        /// </summary>
+        public static void Initialize()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.SetHighDpiMode(HighDpiMode.SystemAware);
+        }
+    }
+}
