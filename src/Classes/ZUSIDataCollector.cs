@@ -386,5 +386,11 @@ namespace ZUSIBU.Classes
 		/// MinValue means "not set"; DateTime.TryParse yields it on failure.
 		/// </summary>
 		public static bool IsValid(this DateTime date) => date != DateTime.MinValue;
+
+		/// <summary>
+		/// Switches the control's protected DoubleBuffered property.
+		/// </summary>
+		public static void DoubleBuffering(this Control control, bool enable) =>
+			typeof(Control).GetProperty("DoubleBuffered", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(control, enable, null);
 	}
 }

@@ -3,6 +3,18 @@ namespace ZUSIBU.Common
     using System;
     using System.Windows.Forms;
 
+    /// <summary>
+    /// Durations in ms for ShowMsg's nDuration beyond the default.
+    /// </summary>
+    public static class ShowMsgDuration
+    {
+        public const int VeryLong = 60000;
+        /// <summary>
+        /// Stays until the next message.
+        /// </summary>
+        public const int UntilTheEnd = System.Threading.Timeout.Infinite;
+    }
+
     public class ZUSIBaseDlg : Form
     {
         public ZUSIBUSettings Settings => ZUSIBUGlobals.ZUSIBUSettings;
