@@ -28,6 +28,8 @@ public class DataForm : ZUSIBaseDlg
         var pnl = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, Padding = new Padding(6) };
         pnl.Controls.AddRange([new Label { Text = "Zusi data folder", AutoSize = true }, txtFolder, btnBrowse, btnStart, btnCancel]);
         pnl.SetFlowBreak(btnCancel, true);
+        pnl.Controls.AddRange([new Label { Text = "Hide timetables", Width = 366 }, new Label { Text = "Hide Baureihen", AutoSize = true }]);
+        pnl.SetFlowBreak(pnl.Controls[pnl.Controls.Count - 1], true);
         pnl.Controls.AddRange([clbRoutes, clbBaureihen]);
         Controls.Add(pnl);
 

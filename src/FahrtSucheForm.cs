@@ -103,14 +103,22 @@ public class FahrtSucheForm : ZUSIBaseDlg
         };
         Settings.FahrtSuchData = data;
         lbFahrten.Items.Clear();
-        foreach (var zd in main.Zuege.ApplicableZuege(Settings))
+        try
         {
-            var bfp = new BuchFahrplan(zd);
-            if (bfp.MatchesSearch(data))
+            foreach (var zd in main.Zuege.ApplicableZuege(Settings))
             {
-                var keyDates = bfp.KeyDates();
-                lbFahrten.Items.Add(new Fahrt(zd, keyDates.start, keyDates.dur));
+                var bfp = new BuchFahrplan(zd);
+                if (bfp.MatchesSearch(data))
+                {
+                    var keyDates = bfp.KeyDates();
+                    lbFahrten.Items.Add(new Fahrt(zd, keyDates.start, keyDates.dur));
+                }
             }
+        }
+        catch (Exception ex)
+        {
+            main.HandleException(ex);
+            return;
         }
         if (lbFahrten.Items.Count == 0)
             main.ShowMsg("No trip matches the criteria");

@@ -14,8 +14,8 @@ public class ZUSIBUForm : ZUSIBaseDlg
     internal readonly CheckBox chkSifa = new() { Text = "Sifa", AutoSize = true };
     internal readonly ComboBox cbPZB = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 80 };
     internal readonly Label lblZugInfo = new() { AutoSize = true };
-    internal readonly Label lblUhr = NewLabel(), lblSpeed = NewLabel(), lblAbweichung = NewLabel(), lblSifa = NewLabel(), lblPZB = NewLabel(),
-                            lblKraft = NewLabel(), lblFahrstufe = NewLabel(), lblHll = NewLabel(), lblNeigung = NewLabel(), lblTueren = NewLabel();
+    internal readonly Label lblUhr = NewLabel(90), lblSpeed = NewLabel(260), lblAbweichung = NewLabel(70), lblSifa = NewLabel(50), lblPZB = NewLabel(80),
+                            lblKraft = NewLabel(20), lblFahrstufe = NewLabel(60), lblHll = NewLabel(100), lblNeigung = NewLabel(80), lblTueren = NewLabel(150);
     internal readonly VerticalProgressBar pbKraft = new() { Width = 12, Height = 36 };
     internal readonly LVBuchfahrplan lvBFP = new() { View = View.Details, FullRowSelect = true, HideSelection = false, MultiSelect = false, Dock = DockStyle.Fill };
     internal readonly ToolStripStatusLabel lblMsg = new(UIConstants.BASEMSG) { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
@@ -112,7 +112,7 @@ public class ZUSIBUForm : ZUSIBaseDlg
         };
     }
 
-    private static Label NewLabel() => new() { AutoSize = true, Font = new Font(FontFamily.GenericSansSerif, 12f, FontStyle.Bold), Margin = new Padding(6, 8, 6, 0) };
+    private static Label NewLabel(int width) => new() { Width = width, Height = 24, Font = new Font(FontFamily.GenericSansSerif, 12f, FontStyle.Bold), Margin = new Padding(6, 8, 6, 0) };
 
     /// <summary>
     /// Shows szMsg in the status line for nDuration ms, then BASEMSG; ShowMsgDuration.UntilTheEnd
@@ -165,9 +165,17 @@ public class ZUSIBUForm : ZUSIBaseDlg
         lblZugInfo.Text = string.Empty;
         if (curBFP is null)
             return;
-        if (!curBFP.Load())
+        try
         {
-            ShowMsg($"No Buchfahrplan for {zd.FullZugName}");
+            if (!curBFP.Load())
+            {
+                ShowMsg($"No Buchfahrplan for {zd.FullZugName}");
+                return;
+            }
+        }
+        catch (Exception ex)
+        {
+            HandleException(ex);
             return;
         }
         lblZugInfo.Text = $"{curBFP.MasseStr}  {curBFP.LaengeStr}  {curBFP.MaterieelMaxSpeed} km/h";
@@ -325,6 +333,8 @@ public class ZUSIBUForm : ZUSIBaseDlg
         ShowZustand();
     }
 
+    private static string TuerText(byte state) => state == 0 ? "zu" : "auf";
+
     private string Shown(short id, Func<string> text) => received.Contains(id) ? text() : UIConstants.KEINDATA;
 
     internal void ShowZustand()
@@ -340,7 +350,7 @@ public class ZUSIBUForm : ZUSIBaseDlg
         lblFahrstufe.Text = zz.DisplayFahrhebel || curZug?.DisplayFahrhebel == true ? Shown(ZUSIBUConstants.FAHRSTUFE, () => $"FS {zz.FahrStufe}") : string.Empty;
         lblHll.Text = zz.HllDruckDrop ? $"HLL {zz.HLLDruck:0.00} {UIConstants.DOWN}" : string.Empty;
         lblNeigung.Text = neigung == 0 ? string.Empty : $"{(neigung > 0 ? UIConstants.UP : UIConstants.DOWN)} {Math.Abs(neigung):0.0} %";
-        lblTueren.Text = received.Contains(ZUSIBUConstants.STATUS_TUERE) && zz.TuereZeigen ? $"Türen L {tuereLinks} R {tuereRechts}" : string.Empty;
+        lblTueren.Text = received.Contains(ZUSIBUConstants.STATUS_TUERE) && zz.TuereZeigen ? $"Türen L {TuerText(tuereLinks)} R {TuerText(tuereRechts)}" : string.Empty;
         lblAbweichung.Text = string.Empty;
         var passed = rows.Take(curRow + 1).Select(item => (BetriebsStelle)item.Tag).LastOrDefault(bs => bs.HasAnyDate);
         if (Settings.ZeitabweichungZeigen && passed is not null && received.Contains(ZUSIBUConstants.UHRZEITMINUTE))
@@ -362,6 +372,8 @@ public class ZUSIBUForm : ZUSIBaseDlg
         int row = received.Contains(ZUSIBUConstants.ZURUCKGELEGTERGESAMMTWEG) ? Array.FindLastIndex(rows, item => ((BetriebsStelle)item.Tag).LaufWeg <= zz.CurLaufweg) : -1;
         if (row != curRow && row >= 0)
         {
+            if (curRow >= 0)
+                rows[curRow].Selected = false;
             rows[row].Selected = true;
             rows[row].EnsureVisible();
         }
