@@ -13,7 +13,7 @@ namespace ZUSIBU.Tests;
 /// </summary>
 internal static class TestSupport
 {
-    public static readonly string DataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZusiData");
+    public static readonly string DataFolder = Path.Combine(Path.GetDirectoryName(typeof(TestSupport).Assembly.Location), "ZusiData");
 
     public static byte[] Node(short id, params byte[][] content) =>
         [.. BitConverter.GetBytes(0), .. BitConverter.GetBytes(id), .. content.SelectMany(c => c), .. BitConverter.GetBytes(-1)];
