@@ -52,7 +52,7 @@ public class ConnectionTests
     }
 
     [Fact]
-    public void LoadFPSendsTimetablePathAndTrainNumber()
+    public void LoadSifaAndPZBCommandsReachZusi()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -73,13 +73,22 @@ public class ConnectionTests
         Assert.Equal(load, Read(stream, load.Length));
         Thread.Sleep(200);
         Assert.Equal(0, zusi.Available);
+
+        form.chkSifa.Checked = false;
+        byte[] sifa = Node(1, Node(0x010A, Node(4, Word(2, ZUSIBUConstants.SIFA_OFF))));
+        Assert.Equal(sifa, Read(stream, sifa.Length));
+        Assert.False(form.Settings.SIFA);
+        form.cbPZB.SelectedItem = PZBController.PZBLevel.Unten;
+        Assert.Equal(Node(1, Node(0x010A, Node(2, Word(2, (short)PZBController.PZBLevel.Unten)))), Read(stream, sifa.Length));
+        Assert.Equal(PZBController.PZBLevel.Unten, form.pzbController.Level);
         listener.Stop();
     }
 
     [Fact]
     public void SettingsAndCollectedDataRoundTrip()
     {
-        var zuege = SettingsIO.ReadData<ZuegeCls>();
+        SettingsIO.ReadData<ZuegeCls>(); // makes the folder on a first run, as the program's start does
+        var zuege = new ZuegeCls();
         var zd = new ZugDaten { Gattung = "RE", ZugNummer = "10", FPNPathID = 2, DisplayBaureihe = "146", BFPPath = @"a\b.xml", StreckeID = 1 };
         zd.FahrplanEintraege.Add(new FahrplanEintrag { Name = "Ahof", Abfahrt = new DateTime(2024, 1, 1, 8, 0, 0) });
         zd.FahrplanEintraege.Add(new FahrplanEintrag { Name = "Bdorf", Ankunft = new DateTime(2024, 1, 1, 8, 10, 0), FPLEintragInt = 1 });
