@@ -41,7 +41,11 @@ public class DataForm : ZUSIBaseDlg
                 txtFolder.Text = dlg.SelectedPath;
         };
         btnStart.Click += (s, e) => Start();
-        btnCancel.Click += (s, e) => cts?.Cancel();
+        btnCancel.Click += (s, e) =>
+        {
+            cts?.Cancel();
+            btnStart.Enabled = true;
+        };
         clbRoutes.ItemCheck += (s, e) => Ignore(clbRoutes, e, ids => Settings.IgnoreRoutes = ids);
         clbBaureihen.ItemCheck += (s, e) => Ignore(clbBaureihen, e, ids => Settings.IgnoreBaureihen = ids);
         FillLists();
@@ -68,10 +72,10 @@ public class DataForm : ZUSIBaseDlg
         filling = true;
         clbRoutes.Items.Clear();
         foreach (var fpn in main.FPNDict.OrderBy(kvp => kvp.Key))
-            clbRoutes.Items.Add(new KeyValuePair<int, string>(fpn.Key, fpn.Value), Settings.IgnoreRoutes.Contains(fpn.Key));
+            clbRoutes.SetItemChecked(clbRoutes.Items.Add(new KeyValuePair<int, string>(fpn.Key, fpn.Value)), Settings.IgnoreRoutes.Contains(fpn.Key));
         clbBaureihen.Items.Clear();
         foreach (int br in main.Zuege.Values.Select(zd => ZUSIBUConvert.BaureiheAsInt(zd.DisplayBaureihe)).Distinct().OrderBy(br => br))
-            clbBaureihen.Items.Add(br, Settings.IgnoreBaureihen.Contains(br));
+            clbBaureihen.SetItemChecked(clbBaureihen.Items.Add(br), Settings.IgnoreBaureihen.Contains(br));
         filling = false;
     }
 
