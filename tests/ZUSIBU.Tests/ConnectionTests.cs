@@ -13,12 +13,7 @@ public class ConnectionTests
     [Fact]
     public void StartConnectsSaysHelloRequestsDataAndReadsAnswers()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var accepted = listener.AcceptTcpClientAsync();
-        using var form = MainForm(listener);
-        form.Show();
-        using var zusi = accepted.Result;
+        using var form = Started(out var zusi);
         var stream = zusi.GetStream();
 
         var name = Assembly.GetEntryAssembly().GetName();
@@ -28,7 +23,7 @@ public class ConnectionTests
         Assert.Equal(Node(1, Node(3, Node(10))).Take(18), request.Take(18));
         Assert.Equal(Word(1, 101), request.Skip(18));
         Assert.Equal("Connected", form.lblState.Text);
-        Assert.Equal("Connected to 127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, form.lblMsg.Text);
+        Assert.Equal("Connected to 127.0.0.1:" + form.Settings.ZUSIPort, form.lblMsg.Text);
 
         byte[] speed = Node(1, Node(10, Attr(ZUSIBUConstants.GESCHWINDIGKEIT, BitConverter.GetBytes(25f))));
         stream.Write(speed, 0, speed.Length);
@@ -38,7 +33,6 @@ public class ConnectionTests
         zusi.Close();
         Pump(() => form.lblState.Text != "Connected");
         Assert.Equal("Not connected", form.lblState.Text);
-        listener.Stop();
     }
 
     [Fact]
@@ -54,12 +48,7 @@ public class ConnectionTests
     [Fact]
     public void LoadSifaAndPZBCommandsReachZusi()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var accepted = listener.AcceptTcpClientAsync();
-        using var form = MainForm(listener);
-        form.Show();
-        using var zusi = accepted.Result;
+        using var form = Started(out var zusi);
         var stream = zusi.GetStream();
         Pump(() => zusi.Available > 0);
         Thread.Sleep(200);
@@ -81,7 +70,6 @@ public class ConnectionTests
         form.cbPZB.SelectedItem = PZBController.PZBLevel.Unten;
         Assert.Equal(Node(1, Node(0x010A, Node(2, Word(2, (short)PZBController.PZBLevel.Unten)))), Read(stream, sifa.Length));
         Assert.Equal(PZBController.PZBLevel.Unten, form.pzbController.Level);
-        listener.Stop();
     }
 
     [Fact]

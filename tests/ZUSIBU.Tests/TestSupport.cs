@@ -66,6 +66,21 @@ internal static class TestSupport
     }
 
     /// <summary>
+    /// Starts the main window against a listener in place of Zusi; zusi is its side of the connection.
+    /// </summary>
+    public static ZUSIBUForm Started(out TcpClient zusi)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var accepted = listener.AcceptTcpClientAsync();
+        var form = MainForm(listener);
+        form.Show();
+        zusi = accepted.Result;
+        listener.Stop();
+        return form;
+    }
+
+    /// <summary>
     /// Collects the test data folder into the window's collections.
     /// </summary>
     public static ZUSIBUForm Collected()
