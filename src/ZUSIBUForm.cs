@@ -28,7 +28,6 @@ public class ZUSIBUForm : ZUSIBaseDlg
     internal Strecken Strecken;
     internal ZugDaten curZug;
     internal BuchFahrplan curBFP;
-    private ListViewItem[] rows = [];
     private int curRow = -1;
 
     internal readonly ZugZustand zugZustand = new();
@@ -158,7 +157,6 @@ public class ZUSIBUForm : ZUSIBaseDlg
     {
         ttHelper.Close();
         lvBFP.Items.Clear();
-        rows = [];
         curRow = -1;
         curZug = zd;
         curBFP = zd is null ? null : new BuchFahrplan(zd);
@@ -179,8 +177,7 @@ public class ZUSIBUForm : ZUSIBaseDlg
             return;
         }
         lblZugInfo.Text = $"{curBFP.MasseStr}  {curBFP.LaengeStr}  {curBFP.MaterieelMaxSpeed} km/h";
-        rows = curBFP.Select(RowOf).ToArray();
-        lvBFP.Items.AddRange(rows);
+        lvBFP.Items.AddRange(curBFP.Select(RowOf).ToArray());
         UpdatePosition();
     }
 
@@ -352,7 +349,7 @@ public class ZUSIBUForm : ZUSIBaseDlg
         lblNeigung.Text = neigung == 0 ? string.Empty : $"{(neigung > 0 ? UIConstants.UP : UIConstants.DOWN)} {Math.Abs(neigung):0.0} %";
         lblTueren.Text = received.Contains(ZUSIBUConstants.STATUS_TUERE) && zz.TuereZeigen ? $"Türen L {TuerText(tuereLinks)} R {TuerText(tuereRechts)}" : string.Empty;
         lblAbweichung.Text = string.Empty;
-        var passed = rows.Take(curRow + 1).Select(item => (BetriebsStelle)item.Tag).LastOrDefault(bs => bs.HasAnyDate);
+        var passed = curBFP?.Take(curRow + 1).LastOrDefault(bs => bs.HasAnyDate);
         if (Settings.ZeitabweichungZeigen && passed is not null && received.Contains(ZUSIBUConstants.UHRZEITMINUTE))
         {
             var soll = passed.Abfahrt.IsValid() ? passed.Abfahrt : passed.Ankunft;
@@ -367,9 +364,10 @@ public class ZUSIBUForm : ZUSIBaseDlg
     private void UpdatePosition()
     {
         var zz = zugZustand;
-        if (rows.Length == 0)
+        var rows = lvBFP.Items;
+        if (rows.Count == 0)
             return;
-        int row = received.Contains(ZUSIBUConstants.ZURUCKGELEGTERGESAMMTWEG) ? Array.FindLastIndex(rows, item => ((BetriebsStelle)item.Tag).LaufWeg <= zz.CurLaufweg) : -1;
+        int row = received.Contains(ZUSIBUConstants.ZURUCKGELEGTERGESAMMTWEG) ? curBFP.FindLastIndex(bs => bs.LaufWeg <= zz.CurLaufweg) : -1;
         if (row != curRow && row >= 0)
         {
             if (curRow >= 0)
@@ -378,9 +376,9 @@ public class ZUSIBUForm : ZUSIBaseDlg
             rows[row].EnsureVisible();
         }
         curRow = row;
-        for (int i = 0; i < rows.Length; i++)
+        for (int i = 0; i < rows.Count; i++)
         {
-            var bs = (BetriebsStelle)rows[i].Tag;
+            var bs = lvBFP.BetriebStelleAt(i);
             string text = ZUSIBUConvert.SeparatedNumber(bs.Entfernung);
             bool ahead = row >= 0 && i > row;
             switch (Settings.EntfBehav)

@@ -136,8 +136,7 @@ class Session(TcpClient client)
                     {
                         1 => s.Speed,
                         2 => s.HllPressure,
-                        9 or 124 => s.Force,
-                        11 or 126 => s.Force,
+                        9 or 124 or 11 or 126 => s.Force,
                         15 or 130 => s.Speed * 40,
                         16 => s.Time.Hours,
                         17 => s.Time.Minutes + s.Time.Seconds / 60f,
