@@ -7,8 +7,7 @@ namespace ZUSIBU.Classes
     using ZUSIBU.Common;
 
     /// <summary>
-    /// Rows of one timetable file in file order. Load appends to the existing rows and does not
-    /// clear them.
+    /// Rows of one timetable file in file order. Load replaces the existing rows.
     /// </summary>
     public class BuchFahrplan : System.Collections.Generic.List<BetriebsStelle>
     {
@@ -39,6 +38,7 @@ namespace ZUSIBU.Classes
         /// </summary>
         public bool Load()
         {
+            Clear();
             if (!string.IsNullOrEmpty(Path.GetFileName(ZugDaten.BFPPath)))
             {
                 // On between a GNT start icon and a GNT end icon; while on, FplvMaxGNT replaces

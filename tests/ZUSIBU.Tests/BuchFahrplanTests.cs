@@ -66,8 +66,10 @@ public class BuchFahrplanTests
     public void MatchesSearchEdges()
     {
         var re10 = Collected().Zuege["RE 10"];
-        var data = new FahrtSucheForm.FahrtSuchData { AbFahrtMax = 8, MasseMax = 412800 };
-        Assert.True(new BuchFahrplan(re10).MatchesSearch(data));
+        var data = new FahrtSucheForm.FahrtSuchData { AbFahrtMax = 8, MasseMax = 412800, HaltZahlMax = 1 };
+        var bfp = new BuchFahrplan(re10);
+        Assert.True(bfp.MatchesSearch(data));
+        Assert.True(bfp.MatchesSearch(data)); // checked again, the rows are read anew
         data.MasseMax = 412799;
         Assert.False(new BuchFahrplan(re10).MatchesSearch(data));
 
