@@ -252,7 +252,7 @@ namespace ZUSIBU.Classes
 							if (!(inFZInfo | variant) || zDaten.MaxFahrStufe != 0)
 								break;
 
-							if (PathsNoFollow.Any(pnf => r.GetAttribute("Dateiname").Contains(pnf, StringComparison.OrdinalIgnoreCase)))
+							if (PathsNoFollow.Any(pnf => r.GetAttribute("Dateiname")?.Contains(pnf, StringComparison.OrdinalIgnoreCase) == true))
 								continue;
 
 							VehicleXML(r.GetAttribute("Dateiname"), zDaten);
@@ -344,7 +344,15 @@ namespace ZUSIBU.Classes
 				if (counter++ % ((count / 100) + 1) == 0)
 					ZUSIBUGlobals.MainForm.ShowMsg("Finishing up..." + ZUSIBUConvert.PctOf(counter, count).ToString() + "%", ShowMsgDuration.VeryLong);
 
-				ReadBFPTemplate(item);
+				try
+				{
+					ReadBFPTemplate(item);
+				}
+				catch (Exception ex)
+				{
+					// A train whose Buchfahrplan can't be read keeps no Baureihe and is removed below.
+					ZUSIBUGlobals.MainForm.HandleException(ex);
+				}
 			}
 
 			// ungültige Züge entfernen

@@ -1,3 +1,4 @@
+using System.IO;
 using ZUSIBU.Classes;
 using ZUSIBU.Common;
 using static ZUSIBU.Tests.TestSupport;
@@ -64,5 +65,26 @@ public class CollectTests
         Assert.True(done);
         Assert.Contains("/no/such/folder", form.lblMsg.Text);
         Assert.Empty(form.Zuege);
+    }
+
+    [Fact]
+    public void UnreadableFilesDropOnlyTheirTrain()
+    {
+        using var form = MainForm();
+        form.Show();
+        form.Settings.ZusiDataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        void Write(string name, string zusi) => File.WriteAllText(Path.Combine(form.Settings.ZusiDataFolder, name), $"<Zusi>{zusi}</Zusi>");
+        string Zug(string attrs, string datei, string bfp) => $"<Zug {attrs}><BuchfahrplanRohDatei Dateiname=\"{bfp}\"/><FahrzeugInfo><Datei {datei}/></FahrzeugInfo></Zug>";
+        Write("A.fpn", "<Fahrplan><Datei Dateiname=\"NoName.trn\"/><Datei Dateiname=\"NoBfp.trn\"/><Datei Dateiname=\"Good.trn\"/></Fahrplan>");
+        Write("NoName.trn", Zug("Gattung=\"IC\" Nummer=\"7\" BRAngabe=\"101\"", "", "Good.xml"));
+        Write("NoBfp.trn", Zug("Gattung=\"RB\" Nummer=\"8\"", "Dateiname=\"x.st3\"", "Missing.xml"));
+        Write("Good.trn", Zug("Gattung=\"RE\" Nummer=\"9\" BRAngabe=\"146\"", "Dateiname=\"x.st3\"", "Good.xml"));
+        bool done = false;
+        new ZUSIDataCollector().Collect(form.Zuege, form.FPNDict, form.Strecken, () => done = true);
+        Pump(() => done);
+        Assert.True(done);
+        Assert.Equal(["IC 7", "RE 9"], form.Zuege.Keys.OrderBy(k => k));
+        Assert.Contains("Missing.xml", form.lblMsg.Text);
+        Assert.Equal(2, SettingsIO.ReadData<ZuegeCls>().Count);
     }
 }
