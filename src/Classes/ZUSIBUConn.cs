@@ -66,7 +66,7 @@ public class ZUSIBUConn : ZUSIConn
         short val = bOn ? (short)0x02 : (short)0x01;
 
         zusiTcpSocket.WritingBeginBuffering();
-        zusiTcpSocket.WriteWord([0x0001, 0x010A, 0x0004], 2, val);
+        zusiTcpSocket.WriteWord([0x0002, 0x010A, 0x0004], 2, val);
         zusiTcpSocket.WritingEndBuffering();
 
         return bOn;
@@ -74,7 +74,7 @@ public class ZUSIBUConn : ZUSIConn
     public void SetPZB(short val)
     {
         zusiTcpSocket.WritingBeginBuffering();
-        zusiTcpSocket.WriteWord([0x0001, 0x010A, 0x0002], 2, val);
+        zusiTcpSocket.WriteWord([0x0002, 0x010A, 0x0002], 2, val);
         zusiTcpSocket.WritingEndBuffering();
     }
 
@@ -93,8 +93,8 @@ public class ZUSIBUConn : ZUSIConn
                     zusiTcpSocket.WritingBeginBuffering();
                     // Both strings go into the same node as attributes 1 and 2, inside one
                     // buffered write.
-                    zusiTcpSocket.WriteString([0x0001, 0x010B, 0x0003], 1, fahrplanPath);
-                    zusiTcpSocket.WriteString([0x0001, 0x010B, 0x0003], 2, zd.ZugNummer);
+                    zusiTcpSocket.WriteString([0x0002, 0x010B, 0x0003], 1, fahrplanPath);
+                    zusiTcpSocket.WriteString([0x0002, 0x010B, 0x0003], 2, zd.ZugNummer);
                     zusiTcpSocket.WritingEndBuffering();
                     return true;
                 }

@@ -23,7 +23,7 @@ namespace ZUSIBU.Common
         /// </summary>
         protected void DoAskForData(short dataID)
         {
-            zusiTcpSocket.WriteWord(new short[] { 1, 3, 10 }, 1, dataID);
+            zusiTcpSocket.WriteWord(new short[] { 2, 3, 10 }, 1, dataID);
         }
 
         protected virtual void AskForData()

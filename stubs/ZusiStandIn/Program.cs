@@ -66,18 +66,18 @@ class Session(TcpClient client)
             case "1,1": // HELLO
                 hello[id] = data;
                 break;
-            case "1,3,10": // NEEDED_DATA for the cab display
+            case "2,3,10": // NEEDED_DATA for the cab display
                 short dataId = BitConverter.ToInt16(data);
                 requested.Add(dataId);
                 Console.WriteLine($"Data requested: id {dataId}");
                 break;
-            case "1,266,4" when id == 2: // Sifa
+            case "2,266,4" when id == 2: // Sifa
                 Console.WriteLine($"Sifa {(BitConverter.ToInt16(data) == 2 ? "on" : "off")}");
                 break;
-            case "1,266,2" when id == 2: // PZB
+            case "2,266,2" when id == 2: // PZB
                 Console.WriteLine($"PZB train type {BitConverter.ToInt16(data)}");
                 break;
-            case "1,267,3": // load a timetable
+            case "2,267,3": // load a timetable
                 if (id == 1)
                     loadPath = Text(data);
                 else
@@ -93,9 +93,9 @@ class Session(TcpClient client)
             Console.WriteLine($"Hello from {Text(hello.GetValueOrDefault((short)3, []))} {Text(hello.GetValueOrDefault((short)4, []))}, protocol {BitConverter.ToInt16(hello.GetValueOrDefault((short)1, new byte[2]))}");
             Send(new Message().Open(1).Open(2).Byte(1, 0).Close().Close());
         }
-        else if (path.SequenceEqual(new short[] { 1, 3 }))
+        else if (path.SequenceEqual(new short[] { 2, 3 }))
         {
-            Send(new Message().Open(1).Open(4).Byte(1, 0).Close().Close());
+            Send(new Message().Open(2).Open(4).Byte(1, 0).Close().Close());
             model.Start();
             var timer = new System.Timers.Timer(250);
             timer.Elapsed += (s, e) =>
@@ -114,7 +114,7 @@ class Session(TcpClient client)
     Message DataMessage()
     {
         var s = model.Step();
-        var msg = new Message().Open(1).Open(10);
+        var msg = new Message().Open(2).Open(10);
         foreach (short id in requested.Distinct())
         {
             switch (id)

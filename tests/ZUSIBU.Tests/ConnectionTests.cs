@@ -20,12 +20,12 @@ public class ConnectionTests
         byte[] hello = Node(1, Node(1, Word(1, 2), Word(2, 2), Text(3, name.Name), Text(4, name.Version.ToString())));
         Assert.Equal(hello, Read(stream, hello.Length));
         byte[] request = Read(stream, 6 * 3 + 8);
-        Assert.Equal(Node(1, Node(3, Node(10))).Take(18), request.Take(18));
+        Assert.Equal(Node(2, Node(3, Node(10))).Take(18), request.Take(18));
         Assert.Equal(Word(1, 101), request.Skip(18));
         Assert.Equal("Connected", form.lblState.Text);
         Assert.Equal("Connected to 127.0.0.1:" + form.Settings.ZUSIPort, form.lblMsg.Text);
 
-        byte[] speed = Node(1, Node(10, Attr(ZUSIBUConstants.GESCHWINDIGKEIT, BitConverter.GetBytes(25f))));
+        byte[] speed = Node(2, Node(10, Attr(ZUSIBUConstants.GESCHWINDIGKEIT, BitConverter.GetBytes(25f))));
         stream.Write(speed, 0, speed.Length);
         Pump(() => form.zugZustand.SpeedM2S == 25f);
         Assert.Equal("90/0 km/h", form.lblSpeed.Text);
@@ -58,17 +58,17 @@ public class ConnectionTests
         form.FPNDict[3] = @"\Timetables\Nord\Nord.fpn";
         form.curZug = new ZugDaten { Gattung = "RE", ZugNummer = "10", FPNPathID = 3 };
         form.LoadInZusi();
-        byte[] load = Node(1, Node(0x010B, Node(3, Text(1, @"\Timetables\Nord\Nord.fpn"), Text(2, "10"))));
+        byte[] load = Node(2, Node(0x010B, Node(3, Text(1, @"\Timetables\Nord\Nord.fpn"), Text(2, "10"))));
         Assert.Equal(load, Read(stream, load.Length));
         Thread.Sleep(200);
         Assert.Equal(0, zusi.Available);
 
         form.chkSifa.Checked = false;
-        byte[] sifa = Node(1, Node(0x010A, Node(4, Word(2, ZUSIBUConstants.SIFA_OFF))));
+        byte[] sifa = Node(2, Node(0x010A, Node(4, Word(2, ZUSIBUConstants.SIFA_OFF))));
         Assert.Equal(sifa, Read(stream, sifa.Length));
         Assert.False(form.Settings.SIFA);
         form.cbPZB.SelectedItem = PZBController.PZBLevel.Unten;
-        Assert.Equal(Node(1, Node(0x010A, Node(2, Word(2, (short)PZBController.PZBLevel.Unten)))), Read(stream, sifa.Length));
+        Assert.Equal(Node(2, Node(0x010A, Node(2, Word(2, (short)PZBController.PZBLevel.Unten)))), Read(stream, sifa.Length));
         Assert.Equal(PZBController.PZBLevel.Unten, form.pzbController.Level);
     }
 
