@@ -110,8 +110,11 @@ namespace ZUSIBU.Common
                 tcpClient.Close();
                 SayConnected(false);
             }
-            // Also a client whose connect failed or timed out, so a late connect leaves no socket.
-            tcpClient?.Close();
+            else
+            {
+                // A client whose connect failed or timed out, so a late connect leaves no socket.
+                tcpClient?.Close();
+            }
             return !Connected;
         }
     }
