@@ -1,72 +1,54 @@
-using System.IO;
 using ZUSIBU.Common;
 
 namespace ZUSIBU.Classes;
 public class ZUSIBUConn : ZUSIConn
 {
     /// <summary>
-    /// Operand numbers of the simulator protocol; NodeOpened and AttributeRead receive the answers.
+    /// Cab data ids of the simulator protocol; NodeOpened and AttributeRead receive the answers.
     /// </summary>
     protected override void AskForData() // all ZUSIBU specific OPERANDS are defined here
     {
-        // Clock
-        DoAskForData(101);
-        DoAskForData(100);
-
-        // Speed
-        DoAskForData(25);
-        DoAskForData(2);
-
-        // HLL
-        DoAskForData(15);
-        DoAskForData(130);
-        DoAskForData(77);
-
-        // Pzb
-        DoAskForData(1);
-        DoAskForData(97);
-        DoAskForData(16);
-        DoAskForData(17);
-        DoAskForData(23);
-        DoAskForData(54);
-
-        DoAskForData(9);
-        DoAskForData(124);
-        DoAskForData(142);
-        DoAskForData(102);
-
-        // Sifa
-        DoAskForData(11);
-        DoAskForData(126);
-
-        // Fahrstufe
-        DoAskForData(21);
-
-        // AFB
-        DoAskForData(133);
-        DoAskForData(49);
-
-        //Leistungstab
-        DoAskForData(29);
+        DoAskForData(ZUSIBUConstants.ZUGBEEINFLUSSUNG);
+        DoAskForData(ZUSIBUConstants.KNOTE_SIFA);
+        DoAskForData(ZUSIBUConstants.ZURUCKGELEGTERGESAMMTWEG);
+        DoAskForData(ZUSIBUConstants.DRUCKHAUPTLUFTLEITUNG);
+        DoAskForData(ZUSIBUConstants.MOTORDREHZHAL);
+        DoAskForData(ZUSIBUConstants.MOTORDREHZHAL_STEUERWAGEN);
+        DoAskForData(ZUSIBUConstants.STRECKENHÖCHSTGESCHWINDIGKEIT);
+        DoAskForData(ZUSIBUConstants.GESCHWINDIGKEIT);
+        DoAskForData(ZUSIBUConstants.KILOMETRIERUNG);
+        DoAskForData(ZUSIBUConstants.UHRZEITSTUNDE);
+        DoAskForData(ZUSIBUConstants.UHRZEITMINUTE);
+        DoAskForData(ZUSIBUConstants.AFB_SOLLGESCHWINDIGKEIT);
+        DoAskForData(ZUSIBUConstants.AFB_AN);
+        DoAskForData(ZUSIBUConstants.ZUGKRAFTGESAMT);
+        DoAskForData(ZUSIBUConstants.ZUGKRAFTSTEUERWAGENGESAMT);
+        DoAskForData(ZUSIBUConstants.STATUS_ZUGVERBAND);
+        DoAskForData(ZUSIBUConstants.STATUS_TUERE);
+        DoAskForData(ZUSIBUConstants.ZUGKRAFTSOLLGESAMT);
+        DoAskForData(ZUSIBUConstants.ZUGKRAFTSOLLGESAMT_STEUERWAGEN);
+        DoAskForData(ZUSIBUConstants.FAHRSTUFE);
+        DoAskForData(ZUSIBUConstants.FAHRSTUFE_STEUERWAGEN);
+        DoAskForData(ZUSIBUConstants.Z_COORD);
+        DoAskForData(ZUSIBUConstants.MAGNET_BREMSE);
     }
 
     protected override void SetHandlers()
     {
         // MainForm must already be a ZUSIBUForm, or the cast throws.
         ZUSIBUForm mainForm = (ZUSIBUForm)ZUSIBUGlobals.MainForm;
-        zusiTcpSocket.NodeOpened += new EventHandler<ZUSITCPSocket.NodeEventArgs>(mainForm.NodeOpened);
-        zusiTcpSocket.AttributeRead += new EventHandler<ZUSITCPSocket.AttributeEventArgs>(mainForm.AttributeRead);
-        zusiTcpSocket.SocketError += new ErrorEventHandler(mainForm.SocketError);
+        zusiTcpSocket.NodeOpened += mainForm.NodeOpened;
+        zusiTcpSocket.AttributeRead += mainForm.AttributeRead;
+        zusiTcpSocket.SocketError += mainForm.SocketError;
     }
 
     public bool SetSIFA(bool bOn)
     {
-        // Sends 2 for on and 1 for off; the return value only repeats the argument and does not
-        // confirm that the write arrived.
-        short val = bOn ? (short)0x02 : (short)0x01;
+        // The return value only repeats the argument and does not confirm that the write arrived.
+        short val = bOn ? ZUSIBUConstants.SIFA_ON : ZUSIBUConstants.SIFA_OFF;
 
         zusiTcpSocket.WritingBeginBuffering();
-        zusiTcpSocket.WriteWord([0x0002, 0x010A, 0x0004], 2, val);
+        zusiTcpSocket.WriteWord([ZUSIBUConstants.FAHRPULT, ZUSIBUConstants.BEFEHL_INPUT, ZUSIBUConstants.SIFA_EINSTELLEN], 2, val);
         zusiTcpSocket.WritingEndBuffering();
 
         return bOn;
@@ -74,7 +56,7 @@ public class ZUSIBUConn : ZUSIConn
     public void SetPZB(short val)
     {
         zusiTcpSocket.WritingBeginBuffering();
-        zusiTcpSocket.WriteWord([0x0002, 0x010A, 0x0002], 2, val);
+        zusiTcpSocket.WriteWord([ZUSIBUConstants.FAHRPULT, ZUSIBUConstants.BEFEHL_INPUT, ZUSIBUConstants.PZB_EINSTELLEN], 2, val);
         zusiTcpSocket.WritingEndBuffering();
     }
 
@@ -93,8 +75,8 @@ public class ZUSIBUConn : ZUSIConn
                     zusiTcpSocket.WritingBeginBuffering();
                     // Both strings go into the same node as attributes 1 and 2, inside one
                     // buffered write.
-                    zusiTcpSocket.WriteString([0x0002, 0x010B, 0x0003], 1, fahrplanPath);
-                    zusiTcpSocket.WriteString([0x0002, 0x010B, 0x0003], 2, zd.ZugNummer);
+                    zusiTcpSocket.WriteString([ZUSIBUConstants.FAHRPULT, ZUSIBUConstants.CONTROL, 3], 1, fahrplanPath);
+                    zusiTcpSocket.WriteString([ZUSIBUConstants.FAHRPULT, ZUSIBUConstants.CONTROL, 3], 2, zd.ZugNummer);
                     zusiTcpSocket.WritingEndBuffering();
                     return true;
                 }

@@ -23,7 +23,7 @@ namespace ZUSIBU.Common
         /// </summary>
         protected void DoAskForData(short dataID)
         {
-            zusiTcpSocket.WriteWord(new short[] { 2, 3, 10 }, 1, dataID);
+            zusiTcpSocket.WriteWord(new short[] { ZUSIBUConstants.FAHRPULT, ZUSIBUConstants.NEEDED_DATA, ZUSIBUConstants.DATA_FTD }, 1, dataID);
         }
 
         protected virtual void AskForData()
@@ -67,10 +67,10 @@ namespace ZUSIBU.Common
 
                     // The four hello attributes go between one pair of buffering calls; the entry
                     // assembly's name and version identify the client.
-                    zusiTcpSocket.WriteWord(new short[] { 1, 1 }, 1, 2);
-                    zusiTcpSocket.WriteWord(new short[] { 1, 1 }, 2, 2);
-                    zusiTcpSocket.WriteString(new short[] { 1, 1 }, 3, Assembly.GetEntryAssembly().GetName().Name);
-                    zusiTcpSocket.WriteString(new short[] { 1, 1 }, 4, Assembly.GetEntryAssembly().GetName().Version.ToString());
+                    zusiTcpSocket.WriteWord(new short[] { 1, ZUSIBUConstants.HELLO }, 1, 2);
+                    zusiTcpSocket.WriteWord(new short[] { 1, ZUSIBUConstants.HELLO }, 2, ZUSIBUConstants.FAHRPULT);
+                    zusiTcpSocket.WriteString(new short[] { 1, ZUSIBUConstants.HELLO }, 3, Assembly.GetEntryAssembly().GetName().Name);
+                    zusiTcpSocket.WriteString(new short[] { 1, ZUSIBUConstants.HELLO }, 4, Assembly.GetEntryAssembly().GetName().Version.ToString());
 
                     zusiTcpSocket.WritingEndBuffering();
 
