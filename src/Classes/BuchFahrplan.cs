@@ -78,9 +78,7 @@ namespace ZUSIBU.Classes
                                             float.TryParse(xRead.GetAttribute("kmStart"), System.Globalization.NumberStyles.Number, invCult, out KMStart);
                                             break;
                                         case "FplZeile":
-                                            nextBS = new BetriebsStelle()
-                                            {
-                                            };
+                                            nextBS = new BetriebsStelle();
                                             float.TryParse(xRead.GetAttribute("FplLaufweg"), System.Globalization.NumberStyles.Number, invCult, out nextBS.LaufWeg);
                                             int.TryParse(xRead.GetAttribute("FplRglGgl"), out nextBS.nRglGl);
                                             break;

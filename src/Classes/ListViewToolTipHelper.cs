@@ -78,7 +78,7 @@ internal class ListViewToolTipHelper(LVBuchfahrplan listView)
             Width = lblTip.Width;
             Tag = lvItem;
 
-            Controls.Add(lblTip!);
+            Controls.Add(lblTip);
 
             // Offset is the widths of the first three columns plus the measured text width of
             // sub-item 3; fewer than four columns or sub-items throws here.
