@@ -332,19 +332,19 @@ public class ZUSIBUForm : ZUSIBaseDlg
 
     private static string TuerText(byte state) => state == 0 ? "zu" : "auf";
 
-    private string Shown(short id, Func<string> text) => received.Contains(id) ? text() : UIConstants.KEINDATA;
+    private string IfReceived(short id, Func<string> text) => received.Contains(id) ? text() : UIConstants.KEINDATA;
 
     internal void ShowZustand()
     {
         var zz = zugZustand;
-        lblUhr.Text = Shown(ZUSIBUConstants.UHRZEITMINUTE, () => zz.CurTime.ToString("HH:mm:ss"));
-        lblSpeed.Text = Shown(ZUSIBUConstants.GESCHWINDIGKEIT, () => $"{ZUSIBUConvert.MS2KMH(zz.SpeedM2S)}/{zz.MaxSpeed} km/h{(zz.AFB ? $" AFB {zz.AFBSpeed}" : string.Empty)}");
+        lblUhr.Text = IfReceived(ZUSIBUConstants.UHRZEITMINUTE, () => zz.CurTime.ToString("HH:mm:ss"));
+        lblSpeed.Text = IfReceived(ZUSIBUConstants.GESCHWINDIGKEIT, () => $"{ZUSIBUConvert.MS2KMH(zz.SpeedM2S)}/{zz.MaxSpeed} km/h{(zz.AFB ? $" AFB {zz.AFBSpeed}" : string.Empty)}");
         lblSifa.Text = Settings.SIFAWarnung && zz.SIFALeuchtet ? UIConstants.SIFA : string.Empty;
         lblPZB.Text = $"PZB {(pzbController.State == PZBController.PZBState.Neutral ? pzbController.PZBMaxSpeed : pzbController.PZBActiveMax)}";
         float kraftRef = zz.ZugKraft >= 0 ? zz.MaxZugkraftPoss : zz.MaxBremskraftPoss;
         pbKraft.Value = kraftRef > 0 ? Math.Abs(ZUSIBUConvert.PctOf(zz.ZugKraft, kraftRef)) : 0;
-        lblKraft.Text = Shown(ZUSIBUConstants.ZUGKRAFTGESAMT, () => (zz.ZugKraft >= 0 ? UIConstants.POWER : UIConstants.BRAKE).ToString());
-        lblFahrstufe.Text = zz.DisplayFahrhebel || curZug?.DisplayFahrhebel == true ? Shown(ZUSIBUConstants.FAHRSTUFE, () => $"FS {zz.FahrStufe}") : string.Empty;
+        lblKraft.Text = IfReceived(ZUSIBUConstants.ZUGKRAFTGESAMT, () => (zz.ZugKraft >= 0 ? UIConstants.POWER : UIConstants.BRAKE).ToString());
+        lblFahrstufe.Text = zz.DisplayFahrhebel || curZug?.DisplayFahrhebel == true ? IfReceived(ZUSIBUConstants.FAHRSTUFE, () => $"FS {zz.FahrStufe}") : string.Empty;
         lblHll.Text = zz.HllDruckDrop ? $"HLL {zz.HLLDruck:0.00} {UIConstants.DOWN}" : string.Empty;
         lblNeigung.Text = neigung == 0 ? string.Empty : $"{(neigung > 0 ? UIConstants.UP : UIConstants.DOWN)} {Math.Abs(neigung):0.0} %";
         lblTueren.Text = received.Contains(ZUSIBUConstants.STATUS_TUERE) && zz.TuereZeigen ? $"Türen L {TuerText(tuereLinks)} R {TuerText(tuereRechts)}" : string.Empty;

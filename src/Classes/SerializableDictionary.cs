@@ -93,15 +93,15 @@ public class Strecken : SerializableDictionary<int, Strecke>
     /// </summary>
     public int StreckeID((string? Start, string? Stop) point)
     {
-        if (point.Item1 is not null && point.Item2 is not null)
+        if (point.Start is not null && point.Stop is not null)
         {
-            var theID = this.FirstOrDefault(s => s.Value.Start!.Equals(point.Item1, StringComparison.OrdinalIgnoreCase) &&
-                                                 s.Value.Stop!.Equals(point.Item2, StringComparison.OrdinalIgnoreCase)).Key;
+            var theID = this.FirstOrDefault(s => s.Value.Start!.Equals(point.Start, StringComparison.OrdinalIgnoreCase) &&
+                                                 s.Value.Stop!.Equals(point.Stop, StringComparison.OrdinalIgnoreCase)).Key;
             // Key 0 is the default of FirstOrDefault and therefore means not found, so no route
             // may be stored under key 0.
             if (theID == 0) // Not found - new Strecke required
             {
-                Add(Count + 1, new Strecke { Start = point.Item1, Stop = point.Item2 });
+                Add(Count + 1, new Strecke { Start = point.Start, Stop = point.Stop });
                 // Relies on the new entry being enumerated last, which holds as long as nothing
                 // has been removed.
                 return Keys.Last();

@@ -334,10 +334,10 @@ namespace ZUSIBU.Classes
 				z.BFPPath = Zuege[z.UniqueKey[..^ZUSIBUConstants.ADD.Length]].BFPPath;
 			}
 
-			var cbi = Zuege.Where(kvp => string.IsNullOrEmpty(kvp.Value.DisplayBaureihe) && (!string.IsNullOrEmpty(kvp.Value.BFPPath))).Select(kvp => kvp.Value);
-			int count = cbi.Count();
+			var withoutBaureihe = Zuege.Where(kvp => string.IsNullOrEmpty(kvp.Value.DisplayBaureihe) && (!string.IsNullOrEmpty(kvp.Value.BFPPath))).Select(kvp => kvp.Value);
+			int count = withoutBaureihe.Count();
 			int counter = 0;
-			foreach (var item in cbi)
+			foreach (var item in withoutBaureihe)
 			{
 				// Reports about every 1%. With 250 trains the step is 3, and below 100 trains
 				// every one reports.
@@ -367,18 +367,18 @@ namespace ZUSIBU.Classes
 		/// <exception cref="UnauthorizedAccessException"></exception>
 		/// <exception cref="XmlException"></exception>
 		/// <exception cref="IOException"></exception>
-		void ReadBFPTemplate(ZugDaten cbi)
+		void ReadBFPTemplate(ZugDaten zDaten)
 		{
-			using XmlReader r = XmlReader.Create(Path.Combine(ZUSIBUGlobals.ZUSIBUSettings.ZusiDataFolder, cbi.BFPPath), ReaderSettings);
+			using XmlReader r = XmlReader.Create(Path.Combine(ZUSIBUGlobals.ZUSIBUSettings.ZusiDataFolder, zDaten.BFPPath), ReaderSettings);
 			while (r.Read())
 			{
 				// The first Buchfahrplan with a non-empty BR wins.
 				if (r.NodeType == XmlNodeType.Element && r.Name == "Buchfahrplan")
 				{
-					string temp = r.GetAttribute("BR");
-					if (!string.IsNullOrEmpty(temp))
+					string baureihe = r.GetAttribute("BR");
+					if (!string.IsNullOrEmpty(baureihe))
 					{
-						cbi.DisplayBaureihe = temp;
+						zDaten.DisplayBaureihe = baureihe;
 						break;
 					}
 				}

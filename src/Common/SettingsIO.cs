@@ -24,7 +24,7 @@ namespace ZUSIBU.Common
         /// Each persisted type maps to its own file; ReadData, WriteData and ExeNewer accept only
         /// these types and throw KeyNotFoundException for others.
         /// </summary>
-        static readonly Dictionary<Type, string> plop = new Dictionary<Type, string>
+        static readonly Dictionary<Type, string> FileNames = new Dictionary<Type, string>
         {
             { typeof(ZUSIBUSettings), "settings.xml" },
             { typeof(ZUSIBU.Classes.ZuegeCls), "zuege.xml" },
@@ -35,7 +35,7 @@ namespace ZUSIBU.Common
         /// <summary>
         /// All files sit in a ZUSIBU folder under the roaming application data directory.
         /// </summary>
-        private static string PathName(Type key) => Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ZUSIBU"), plop[key]);
+        private static string PathName(Type key) => Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ZUSIBU"), FileNames[key]);
 
         public static T ReadData<T>()
         {

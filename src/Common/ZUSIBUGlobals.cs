@@ -32,13 +32,13 @@ namespace ZUSIBU.Common
         /// </summary>
         public static void ScrollHandlerFunction(object sender, MouseEventArgs e)
         {
-            var verr = e as HandledMouseEventArgs;
-            bool plosdop = e.Delta > 0;
+            var handledArgs = e as HandledMouseEventArgs;
+            bool scrollUp = e.Delta > 0;
             var numCtrl = (NumericUpDown)sender;
-            if ((plosdop && numCtrl.Maximum - numCtrl.Value >= numCtrl.Increment) || (!plosdop && numCtrl.Value - numCtrl.Increment >= numCtrl.Minimum))
+            if ((scrollUp && numCtrl.Maximum - numCtrl.Value >= numCtrl.Increment) || (!scrollUp && numCtrl.Value - numCtrl.Increment >= numCtrl.Minimum))
             {
-                verr.Handled = true;
-                numCtrl.Value += plosdop ? numCtrl.Increment : -numCtrl.Increment;
+                handledArgs.Handled = true;
+                numCtrl.Value += scrollUp ? numCtrl.Increment : -numCtrl.Increment;
             }
         }
     }
