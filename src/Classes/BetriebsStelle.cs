@@ -90,7 +90,7 @@ namespace ZUSIBU.Classes
         /// An equal departure still counts as a halt.
         /// </summary>
         public bool IstHalt => Ankunft.IsValid() && Abfahrt >= Ankunft;
-        public bool Strikeout => IconNr == 4 || IconNr == 6 || IconNr == 20 || IconNr == 19 || TunnelEnde;
+        public bool Strikeout => IconNr == GNT_ENDE || IconNr == 6 || IconNr == 20 || IconNr == 19 || TunnelEnde;
         public bool HasAnyDate => Ankunft.IsValid() || Abfahrt.IsValid();
         public bool IsInverse => VMaxTyp > 0;
     }
